@@ -13,7 +13,7 @@ public class CountDown : MonoBehaviour {
     /// The format is "ObjectName.Method"; the part before the dot names the GameObject to find.
     /// </summary>
     public string CountdowStartedMethod = "GameController.OnStartCountdown";
-    public string GameStopMethod = "GameController.StopGame";
+    public string GameStopMethod = "GameController.OnGameEnd";
 
     private float _endTime;
     private Text _countdownText;
