@@ -291,5 +291,6 @@ public class GameTests : IDisposable {
 
         Assert.True(RunUntil(() => overlay.color.a == 1.0f, 0.5f));
         Assert.True(RunUntil(() => GameObject.Find("GameController") != first.gameObject, 1.5f));
+        Assert.Equal(1.0f, overlay.color.a);
     }
 }
