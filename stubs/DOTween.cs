@@ -7,7 +7,7 @@ using UnityEngine;
 
 namespace DG.Tweening {
 
-    public enum LogBehaviour { Default, Verbose, ErrorsOnly }
+    public enum LogBehaviour { Verbose }
 
     public enum Ease { Linear, InQuad, OutQuad, InCirc, OutCirc, InOutBounce }
 

@@ -49,11 +49,13 @@ namespace UnityEngine {
         }
     }
 
+    /// <summary>
+    /// Keeps the extents only; nothing reads the center.
+    /// </summary>
     public struct Bounds {
-        public Vector3 center, extents;
+        public Vector3 extents;
 
         public Bounds(Vector3 center, Vector3 size) {
-            this.center = center;
             extents = new Vector3(size.x / 2, size.y / 2, size.z / 2);
         }
     }
