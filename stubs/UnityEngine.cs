@@ -179,31 +179,32 @@ namespace UnityEngine {
             Time.time += Time.deltaTime;
             GameObject[] scene = GameObject.Scene.ToArray();
 
-            foreach(GameObject go in scene) {
-                foreach(MonoBehaviour b in go.Behaviours()) {
-                    if(go.Active && !b.Started) {
-                        b.Started = true;
-                        b.Call("Start");
-                    }
+            ForEachActive(scene, b => {
+                if(!b.Started) {
+                    b.Started = true;
+                    b.Call("Start");
                 }
-            }
-            foreach(GameObject go in scene) {
-                foreach(MonoBehaviour b in go.Behaviours()) {
-                    if(go.Active && b.Started && b.enabled) {
-                        b.Call("Update");
-                    }
+            });
+            ForEachActive(scene, b => {
+                if(b.Started && b.enabled) {
+                    b.Call("Update");
                 }
-            }
-            foreach(GameObject go in scene) {
-                foreach(MonoBehaviour b in go.Behaviours()) {
-                    if(go.Active) {
-                        b.Resume();
-                    }
-                }
-            }
+            });
+            ForEachActive(scene, b => b.Resume());
 
             Input.scrollWheel = 0.0f;
             Input.mouseDown = false;
+        }
+
+        // Activity is read at each behaviour's turn, since a script may hide an object during a pass.
+        private static void ForEachActive(GameObject[] scene, Action<MonoBehaviour> act) {
+            foreach(GameObject go in scene) {
+                foreach(MonoBehaviour b in go.Behaviours()) {
+                    if(go.Active) {
+                        act(b);
+                    }
+                }
+            }
         }
     }
 
