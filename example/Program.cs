@@ -93,8 +93,9 @@ public static class Program {
             }
         }
         GameObject countdown = GameObject.Find("Countdown");
-        if(countdown != null && countdown.GetComponent<Text>().enabled) {
-            line += " countdown " + countdown.GetComponent<Text>().text;
+        Text text = countdown == null ? null : countdown.GetComponent<Text>();
+        if(text != null && text.enabled) {
+            line += " countdown " + text.text;
         }
         return line;
     }
