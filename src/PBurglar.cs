@@ -9,6 +9,7 @@ public partial class PBurglar : MonoBehaviour, IProtagonist {
     public Transform[] SpawnPoints;
     private Bounds _spriteBounds;
     private int _spawnIdx;
+    private float _volume;
 
     protected Sequence _seq;
     /// <summary>
@@ -21,13 +22,15 @@ public partial class PBurglar : MonoBehaviour, IProtagonist {
     protected virtual void Start() {
         SpriteRenderer rend = GetComponent<SpriteRenderer>();
         _spriteBounds = rend.sprite.bounds;
+        _volume = audio.volume;
     }
     
     protected void Update() {
     }
     
     /// <summary>
-    /// Quality is reset on each activation because a subclass may have left it lowered.
+    /// Quality is reset on each activation because a subclass may have left it lowered,
+    /// and the volume because the last appearance faded it out.
     /// </summary>
     public void OnActivate() {
         if(SpawnPoints.Length == 0) {
@@ -38,6 +41,7 @@ public partial class PBurglar : MonoBehaviour, IProtagonist {
         }
 
         _quality = 1.0f;
+        audio.volume = _volume;
 
         Vector3 posL, posR, center;
         float dir;

@@ -216,6 +216,11 @@ public class GameTests : IDisposable {
         Assert.Equal(EdgeOf(go), Math.Abs(path[0].x), 3);
         Assert.Equal(-path[0].x, path[path.Count - 1].x, 3);
         Assert.Equal(qualities, seen.OrderBy(q => q));
+
+        // A second appearance is heard again after the first one faded out.
+        go.SetActive(true);
+        go.SendMessage("OnActivate");
+        Assert.Equal(1.0f, go.GetComponent<AudioSource>().volume);
     }
 
     [Fact]
