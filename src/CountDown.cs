@@ -25,17 +25,17 @@ public class CountDown : MonoBehaviour {
     }
 
     protected void Update() {
-        float elapsed = (_endTime - Time.time);
-        System.TimeSpan ts = System.TimeSpan.FromSeconds(elapsed);
+        float remaining = _endTime - Time.time;
+        System.TimeSpan ts = System.TimeSpan.FromSeconds(remaining);
 
-        if(elapsed < ShowTimerBefore && !_countdownText.enabled) {
+        if(remaining < ShowTimerBefore && !_countdownText.enabled) {
             _countdownText.enabled = true;
             audio.Play();
 
             CallScriptMethod(CountdowStartedMethod);
         }
 
-        if(elapsed >= 0.0f) {
+        if(remaining >= 0.0f) {
             // Shows seconds and hundredths; the minutes are dropped, so this only reads right
             // under 60 s.
             _countdownText.text = string.Format("{0:D2}:{1:D2}",
