@@ -7,14 +7,14 @@ public class PBird : MonoBehaviour, IProtagonist {
 
     public Transform[] SpawnPoints;
 
-    private float _t = 0.0f;
+    private float _endTime = 0.0f;
     
     public float MinDuration = 1.5f;
     public float MaxDuration = 2.5f;
 
     public void OnActivate() {
         // Stores an absolute end time, for example Time.time 10 plus 2.0 gives 12.
-        _t = Time.time + Random.Range(MinDuration, MaxDuration);
+        _endTime = Time.time + Random.Range(MinDuration, MaxDuration);
 
         transform.position = SpawnPoints[Random.Range(0, SpawnPoints.Length)].position;
         Vector3 scale = transform.localScale;
@@ -39,7 +39,7 @@ public class PBird : MonoBehaviour, IProtagonist {
     }
 
     protected void Update() {
-        if(Time.time > _t) {
+        if(Time.time > _endTime) {
             HandleComplete();
         }
     }
