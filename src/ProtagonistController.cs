@@ -48,9 +48,10 @@ public class ProtagonistController : MonoBehaviour {
         // Only the active character can be captured; after the last event this returns NONE.
         if(_waitForCompletion && _eventIndex < MaxEvents) {
             // Assumes the first MonoBehaviour on the object is the one implementing IProtagonist.
-            IProtagonist n = _events[_eventIndex].GetComponent<MonoBehaviour>() as IProtagonist;
-            if(n != null) {
-                return n.CaptureQuality(focus, maxDist, out quality);
+            IProtagonist protagonist =
+                _events[_eventIndex].GetComponent<MonoBehaviour>() as IProtagonist;
+            if(protagonist != null) {
+                return protagonist.CaptureQuality(focus, maxDist, out quality);
             }
         }
 
